@@ -4,8 +4,7 @@ namespace vSphereNodeManager
     using System.Collections.Generic;
     using System.Drawing;
     using System.Windows.Forms;
-    using VimApi;
-    using Utility;
+    using static Utility;
     using vSphereNodeManager.Properties;
    
     /// <summary>

@@ -5,14 +5,14 @@ using System.Collections.Generic;
 
 namespace vSphereNodeManager
 {
-    using Utility;
+    using static Utility;
 
     public class ESX_Connection
     {
         private static VimService _service;
         private static ServiceContent _sic;
         protected ManagedObjectReference _svcRef = null;
-        protected ConnectionState _state;
+        protected ConnectionState _state = ConnectionState.Disconnected;
 
         private static ManagedObjectReference _propCol;
         private static ManagedObjectReference _rootFolder;
@@ -82,7 +82,6 @@ namespace vSphereNodeManager
                     _propCol = null;
                     _rootFolder = null;
                     _datacenter = null;
-                    _svcRef = null;
                     SystemLog.printLog("Forced disconnection executed.");
                 }
                 catch (Exception ex)
