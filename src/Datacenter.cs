@@ -562,7 +562,7 @@ namespace vSphereNodeManager
             virtualDisk.controllerKey = diskCtlrKey;
             virtualDisk.unitNumber = 0;
             virtualDisk.backing = diskfileBacking;
-            virtualDisk.capacityInKB = diskSizeMB;
+            virtualDisk.capacityInKB = diskSizeMB * 1024L;
             virtualDisk.controllerKeySpecified = true;
             virtualDisk.unitNumberSpecified = true;
 
