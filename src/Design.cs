@@ -364,6 +364,7 @@ namespace vSphereNodeManager
                     {
                         case "Delete":
                             lbl.Location = new System.Drawing.Point(41, 106);
+                            lbl.Click += delegate { mainRef.deleteVM(vmRef); };
                             break;
                     }
                     break;
@@ -539,6 +540,7 @@ namespace vSphereNodeManager
                             btn.BackgroundImage = Properties.Resources.virtualMachine_red;
                             btn.Location = new System.Drawing.Point(14, 103);
                             btn.Cursor = System.Windows.Forms.Cursors.Hand;
+                            btn.Click += delegate { mainRef.deleteVM(vmRef); };
                             break;
                         case "per_Processor":
                             btn.BackgroundImage = Properties.Resources.CPU;

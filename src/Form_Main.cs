@@ -1,6 +1,7 @@
 namespace vSphereNodeManager
 {
     using System;
+    using System.Collections.Generic;
     using System.Drawing;
     using System.Windows.Forms;
     using static Utility;
@@ -39,6 +40,12 @@ namespace vSphereNodeManager
             txtPassword.PasswordChar = '*';
             createButton("Connect", 515, 9, connect);
             createButton("Disconnect", 610, 9, disconnect);
+            createButton("Power on", 10, 39, power);
+            createButton("Power off", 105, 39, power);
+            createButton("Suspend", 200, 39, power);
+            createButton("New VM", 295, 39, newVM);
+            createButton("Rename", 390, 39, rename);
+            createButton("Reconfigure", 485, 39, reconfigure);
 
             // Image indexes as VirtualMachineTreeview expects them: powered on, powered off, suspended, host.
             var images = new ImageList();
@@ -149,9 +156,166 @@ namespace vSphereNodeManager
             tabMain.SelectedTab = tp;
         }
 
+        /// <summary>
+        /// Reads the VMs again, since VM caches its properties, and redraws the tree.
+        /// </summary>
+        private void reload()
+        {
+            vms = connection.getVM();
+            redraw(ref vms);
+        }
+
+        private VM selectedVM()
+        {
+            var vm = treeVM.getSelectedVirtualMachine(ref vms);
+            if (vm == null) lblStatus.Text = "Choose a virtual machine in the tree first";
+            return vm;
+        }
+
+        #endregion
+
+        #region VM commands
+
+        /// <summary>
+        /// Powers on, powers off or suspends the VM chosen in the tree, as the button's text says.
+        /// </summary>
+        private void power(object sender, EventArgs e)
+        {
+            var vm = selectedVM();
+            if (vm == null) return;
+            var command = ((Button) sender).Text;
+            powerFunctionsDelegate function = vm.suspendVM;
+            if (command == "Power on") function = vm.powerOnVM;
+            if (command == "Power off") function = vm.powerOffVM;
+            lblStatus.Text = function() ? command + ": " + vm.Name : command + " failed for " + vm.Name;
+            redraw(ref vms);
+        }
+
+        private void newVM(object sender, EventArgs e)
+        {
+            if (!connection.isConnected())
+            {
+                lblStatus.Text = "Connect first";
+                return;
+            }
+            var dc = connection.getDatacenter;
+            var config = askValues("New virtual machine",
+                new[] {"name", "annotation", "memory", "cpus", "datastore", "diskSize", "virtualNetwork"},
+                new[] {"Name", "Annotation", "Memory (MB)", "CPUs", "Datastore", "Disk size (MB)", "Network"},
+                new[] {null, null, null, null, dc.DatastoresList, null, dc.NetworksList});
+            if (config == null) return;
+            lblStatus.Text = dc.createNewVM(config) ? "Created " + config["name"] : "Can't create " + config["name"];
+            reload();
+        }
+
+        private void rename(object sender, EventArgs e)
+        {
+            var vm = selectedVM();
+            if (vm == null) return;
+            var values = askValues("Rename " + vm.Name, new[] {"name"}, new[] {"New name"}, new string[1][]);
+            if (values == null) return;
+            lblStatus.Text = connection.getDatacenter.changeNameVM(vm, values["name"])
+                ? "Renamed " + vm.Name + " to " + values["name"]
+                : "Can't rename " + vm.Name + " to " + values["name"];
+            reload();
+        }
+
+        /// <summary>
+        /// Sets each value typed beside the current one; an empty field leaves its setting as it is.
+        /// </summary>
+        private void reconfigure(object sender, EventArgs e)
+        {
+            var vm = selectedVM();
+            if (vm == null) return;
+            var keys = new[] {"memorySize", "memoryAlloc", "memoryLimit", "memoryReservation", "cpuNum", "cpuAlloc", "cpuLimit", "cpuReservation"};
+            var values = askValues("Reconfigure " + vm.Name, keys, new[]
+            {
+                "Memory (MB), now " + vm.Memory,
+                "Memory shares (low, normal, high or a number), now " + vm.MemoryAllocation,
+                "Memory limit (MB), now " + vm.Memory_Limit,
+                "Memory reservation (MB), now " + vm.Memory_Reservation,
+                "CPUs, now " + vm.Processors,
+                "CPU shares (low, normal, high or a number), now " + vm.Cpu_Shares,
+                "CPU limit (MHz), now " + vm.Cpu_Limit,
+                "CPU reservation (MHz), now " + vm.Cpu_Reservation
+            }, new string[keys.Length][]);
+            if (values == null) return;
+            var failed = new List<string>();
+            foreach (var key in keys)
+            {
+                if (values[key] == "") continue;
+                try
+                {
+                    if (!connection.getDatacenter.reconfigVM(vm, key, values[key], "")) failed.Add(key);
+                }
+                catch (Exception ex)
+                {
+                    failed.Add(key + " (" + ex.Message + ")");
+                }
+            }
+            lblStatus.Text = failed.Count == 0 ? "Reconfigured " + vm.Name : "Can't set " + string.Join(", ", failed);
+            reload();
+        }
+
+        /// <summary>
+        /// Design's Delete command: deletes the VM of a tab, closes the tab and redraws the tree.
+        /// </summary>
+        internal void deleteVM(VM vm)
+        {
+            vmManagementDel delete = connection.getDatacenter.deleteVm;
+            var id = vm.Id;
+            var name = vm.Name;
+            if (!delete(vm))
+            {
+                lblStatus.Text = "Can't delete " + name;
+                return;
+            }
+            tabMain.TabPages.RemoveByKey(id);
+            lblStatus.Text = "Deleted " + name;
+            reload();
+        }
+
         #endregion
 
         #region Controls
+
+        /// <summary>
+        /// Asks for one value for each key in a small dialog; a key with choices gets a drop-down list.
+        /// Returns the values by key, or null when the dialog is cancelled.
+        /// </summary>
+        private Dictionary<string, string> askValues(string title, string[] keys, string[] captions, string[][] choices)
+        {
+            var dialog = new Form
+            {
+                Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
+                MinimizeBox = false, MaximizeBox = false, ClientSize = new Size(510, 45 + keys.Length * 27)
+            };
+            var fields = new Control[keys.Length];
+            for (var i = 0; i < keys.Length; i++)
+            {
+                dialog.Controls.Add(new Label {AutoSize = true, Text = captions[i], Location = new Point(10, 13 + i * 27)});
+                if (choices[i] == null)
+                    fields[i] = new TextBox();
+                else
+                {
+                    var combo = new ComboBox {DropDownStyle = ComboBoxStyle.DropDownList};
+                    combo.Items.AddRange(choices[i]);
+                    combo.SelectedIndex = 0;
+                    fields[i] = combo;
+                }
+                fields[i].SetBounds(370, 10 + i * 27, 130, 20);
+                dialog.Controls.Add(fields[i]);
+            }
+            var ok = new Button {Text = "OK", DialogResult = DialogResult.OK, Location = new Point(330, 12 + keys.Length * 27)};
+            var cancel = new Button {Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(420, 12 + keys.Length * 27)};
+            dialog.Controls.AddRange(new Control[] {ok, cancel});
+            dialog.AcceptButton = ok;
+            dialog.CancelButton = cancel;
+            if (dialog.ShowDialog(this) != DialogResult.OK) return null;
+            var values = new Dictionary<string, string>();
+            for (var i = 0; i < keys.Length; i++) values[keys[i]] = fields[i].Text;
+            return values;
+        }
 
         private Label createLabel(string text, int x, int y)
         {
