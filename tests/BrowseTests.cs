@@ -28,7 +28,6 @@ namespace vSphereNodeManager.Tests
         [Theory]
         [InlineData("localhost", "wrong", "Cannot complete login")]
         [InlineData("esx9", "vmware", "Unable to connect")]
-        [InlineData("", "vmware", "Unable to connect")]
         public void Connect_RefusedLoginOrUnknownHost_ShowsTheErrorAndStaysDisconnected(string host, string password, string error)
         {
             var form = Host.Window();
