@@ -4,7 +4,6 @@ namespace vSphereNodeManager
     using System.Collections.Generic;
     using System.Drawing;
     using System.Windows.Forms;
-    using static Utility;
 
     /// <summary>
     /// Main window: the connection bar, the tree of VMs under the host, and a tab control whose first
