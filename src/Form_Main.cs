@@ -330,12 +330,11 @@ namespace vSphereNodeManager
             return txt;
         }
 
-        private Button createButton(string text, int x, int y, EventHandler click)
+        private void createButton(string text, int x, int y, EventHandler click)
         {
             var btn = new Button {Text = text, Location = new Point(x, y), Size = new Size(90, 24)};
             btn.Click += click;
             Controls.Add(btn);
-            return btn;
         }
 
         #endregion

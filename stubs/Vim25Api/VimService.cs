@@ -385,7 +385,7 @@ namespace Vim25Api
 
         private void checkName(HostObject folder, string name, HostObject self)
         {
-            if (string.IsNullOrEmpty(name) || name.Trim().Length == 0)
+            if (string.IsNullOrWhiteSpace(name))
                 throw new InvalidOperationException("A specified parameter was not correct: name");
             if (children(folder).Any(c => c != self && (string) c.Props["name"] == name))
                 throw new InvalidOperationException("The name '" + name + "' already exists.");
