@@ -154,8 +154,7 @@ namespace vSphereNodeManager
 
                 Vim25Api.ObjectSpec oSpec = new Vim25Api.ObjectSpec();
                 oSpec.obj = this.mor;
-                if (prop.Length < 2)
-                    oSpec.skip = true;
+                oSpec.skip = false;
 
                 Vim25Api.ObjectSpec[] oSpecs = new Vim25Api.ObjectSpec[] { oSpec };
 

@@ -95,6 +95,7 @@ namespace vSphereNodeManager.Tests
             var values = col.getProperties(new[] {"summary.hardware.cpuMhz", "no.such.path", "summary.hardware.vendor"});
             Assert.Equal(new object[] {2266, null, "Dell Inc."}, values);
             Assert.Equal("", col.getProperty("no.such.path"));
+            Assert.Equal("Dell Inc.", col.getProperty("summary.hardware.vendor"));
         }
 
         [Fact]

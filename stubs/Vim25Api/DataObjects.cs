@@ -41,7 +41,6 @@ namespace Vim25Api
     public class ObjectSpec
     {
         public ManagedObjectReference obj;
-        // The real proxy sends skip only when a skipSpecified flag is set, which no caller does.
         public bool skip;
         public SelectionSpec[] selectSet;
     }

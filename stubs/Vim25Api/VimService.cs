@@ -204,10 +204,14 @@ namespace Vim25Api
                 var named = new Dictionary<string, TraversalSpec>();
                 foreach (var objectSpec in filter.objectSet)
                     nameSpecs(objectSpec.selectSet, named);
-                // ObjectSpec.skip is ignored: the real proxy never sends it unless skipSpecified is set.
                 var found = new List<HostObject>();
                 foreach (var objectSpec in filter.objectSet)
-                    walk(find(objectSpec.obj), objectSpec.selectSet, named, found);
+                {
+                    var start = find(objectSpec.obj);
+                    walk(start, objectSpec.selectSet, named, found);
+                    // With skip set, the start object is walked through but not reported.
+                    if (objectSpec.skip) found.Remove(start);
+                }
                 foreach (var obj in found)
                     foreach (var propertySpec in filter.propSet.Where(p => p.type == obj.Ref.type))
                     {
