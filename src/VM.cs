@@ -21,7 +21,7 @@ namespace vSphereNodeManager
         private Datacenter parentDatacenter;
         private Utility ut;
 
-        private Vim25Api.VirtualDevice[] devs;
+        private Vim25Api.VirtualDevice[] devs = new Vim25Api.VirtualDevice[0];
 
         /// <summary>
         /// The device list is read once here. Disk and network listings later come from that
@@ -38,7 +38,7 @@ namespace vSphereNodeManager
             this.datacenter = dc.Name;
 
             // Any failure while building the map or reading devices is only logged, so the object
-            // still gets built. If the device read fails, devs stays unset.
+            // still gets built. If the device read fails, devs stays empty.
             try
             {
 

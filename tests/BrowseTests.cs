@@ -79,6 +79,21 @@ namespace vSphereNodeManager.Tests
                 Assert.Contains(expected, texts);
         }
 
+        [Fact]
+        public void VmTab_OfAVmDeletedAfterItWasListed_OpensWithNoDevices()
+        {
+            ServiceContent sic;
+            var service = Host.Login(out sic);
+            var dc = new Datacenter(ref service, ref sic, new ManagedObjectReference {type = "Datacenter", Value = "ha-datacenter"});
+            var listed = new Collector(ref service, ref sic, dc.mor).getVmObj()[1].obj;
+            Assert.True(dc.deleteVm(new VM(ref service, ref sic, listed, dc)));
+
+            var gone = new VM(ref service, ref sic, listed, dc);
+            Assert.Empty(gone.HD);
+            Assert.Empty(gone.VirtualNetwork);
+            Assert.Contains("Devices", Texts(new Design("tabPage").createTabPage("gone", "tabVM", gone, null)));
+        }
+
         internal static string[] Texts(Control control)
         {
             return control.Controls.Cast<Control>().SelectMany(c => new[] {c.Text}.Concat(Texts(c))).ToArray();

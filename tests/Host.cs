@@ -46,10 +46,17 @@ namespace vSphereNodeManager.Tests
 
         public static Collector Collector(ManagedObjectReference mor)
         {
-            var service = new VimService {Url = "https://localhost/sdk/vimService"};
-            var sic = service.RetrieveServiceContent(new ManagedObjectReference {type = "ServiceInstance", Value = "ServiceInstance"});
-            service.Login(sic.sessionManager, "root", "vmware", null);
+            ServiceContent sic;
+            var service = Login(out sic);
             return new Collector(ref service, ref sic, mor ?? sic.rootFolder);
+        }
+
+        public static VimService Login(out ServiceContent sic)
+        {
+            var service = new VimService {Url = "https://localhost/sdk/vimService"};
+            sic = service.RetrieveServiceContent(new ManagedObjectReference {type = "ServiceInstance", Value = "ServiceInstance"});
+            service.Login(sic.sessionManager, "root", "vmware", null);
+            return service;
         }
     }
 }
