@@ -87,7 +87,6 @@ namespace vSphereNodeManager
                 catch (Exception ex)
                 {
                     SystemLog.printLog("Service is not null but You can't disconnect!" + ex.Message);
-                    return;
                 }
             }
             //Create the service
@@ -109,6 +108,7 @@ namespace vSphereNodeManager
                 SystemLog.printLog("Service content not found: " + ex.Message);
 
                 // Cleanup
+                _service.Dispose();
                 _service = null;
                 _sic = null;
                 _propCol = null;
@@ -134,12 +134,14 @@ namespace vSphereNodeManager
                     SystemLog.printLog("ATTENTION!!! Login Error: " + ex.Message);
 
                     // Cleanup
+                    _service.Dispose();
                     _service = null;
                     _sic = null;
                     _propCol = null;
                     _rootFolder = null;
                     _datacenter = null;
                     _svcRef = null;
+                    _state = ConnectionState.Disconnected;
 
                     throw ex;
                 }
@@ -171,6 +173,7 @@ namespace vSphereNodeManager
             catch (Exception ex)
             {
                 SystemLog.printLog("ATTENTION!!!! Can't LOG OUT!!!! " + ex.Message);
+                _state = ConnectionState.Disconnected;
             }
         }
 

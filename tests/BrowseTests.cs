@@ -40,6 +40,19 @@ namespace vSphereNodeManager.Tests
         }
 
         [Fact]
+        public void Connect_AfterTheSessionExpired_LogsInAnew_AndARefusedLoginLeavesItDisconnected()
+        {
+            var connection = Host.Connect();
+            connection.getService().Logout(new ManagedObjectReference {type = "SessionManager", Value = "ha-sessionmgr"});
+            Assert.Throws<InvalidOperationException>(() => connection.openConnection("localhost", "root", "wrong"));
+            Assert.False(connection.isConnected());
+
+            connection.openConnection("localhost", "root", "vmware");
+            Assert.True(connection.isConnected());
+            Assert.Equal(3, connection.getVM().Length);
+        }
+
+        [Fact]
         public void HostSummary_ShowsTheHostFigures()
         {
             var text = Host.Window().lblHost.Text;
