@@ -123,8 +123,8 @@ namespace vSphereNodeManager
             vendor = hostSystem.getProperty("summary.hardware.vendor").ToString();
             cpuModel = hostSystem.getProperty("summary.hardware.cpuModel").ToString();
             cpuMHz = int.Parse(hostSystem.getProperty("summary.hardware.cpuMhz"));
-            // Per-core speed times package count, for example 2400 MHz over 2 packages gives 4800.
-            totalCpuMHz = cpuMHz*cpuHost;
+            // Per-core speed times all cores, for example 2400 MHz over 2 packages of 4 cores gives 19200.
+            totalCpuMHz = cpuMHz*cpuHost*coresHost;
             // Quick stats report CPU usage in MHz and memory usage in MB.
             cpuUsage = int.Parse(hostSystem.getProperty("summary.quickStats.overallCpuUsage").ToString());
             memoryUsage = int.Parse(hostSystem.getProperty("summary.quickStats.overallMemoryUsage").ToString());

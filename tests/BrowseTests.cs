@@ -57,7 +57,7 @@ namespace vSphereNodeManager.Tests
         {
             var text = Host.Window().lblHost.Text;
             Assert.Contains("Name: ha-datacenter\nHost name: localhost\nVendor: Dell Inc.\nModel: PowerEdge R710", text);
-            Assert.Contains("CPUs: 2 x 4 cores\nCPU speed: 2266 MHz (total 4532 MHz)\nCPU usage: 1830 MHz", text);
+            Assert.Contains("CPUs: 2 x 4 cores\nCPU speed: 2266 MHz (total 18128 MHz)\nCPU usage: 1830 MHz", text);
             Assert.Contains("Memory: 32768 MB\nMemory usage: 6144 MB", text);
             Assert.Contains("Datastores: datastore1, nfs-archive\nNetworks: VM Network, Backup Network", text);
         }
