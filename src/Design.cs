@@ -379,11 +379,11 @@ namespace vSphereNodeManager
                             // Both int.Parse calls throw FormatException on empty or non-numeric
                             // text, and ArgumentNullException on null. A null vmProcessors is not
                             // equal to "", so it takes this branch and throws. The division is
-                            // integer division: "4800" / "2" shows "2 X 2400GHz", and "5000" / "3"
-                            // shows "3 X 1666GHz".
+                            // integer division: "4800" / "2" shows "2 X 2400MHz", and "5000" / "3"
+                            // shows "3 X 1666MHz".
                             if (vmProcessors != "")
                             {
-                                lbl.Text = vmProcessors.ToString() + " X " + (int.Parse(vmMaxProcessorsUsage) / int.Parse(vmProcessors)).ToString() + "GHz";
+                                lbl.Text = vmProcessors.ToString() + " X " + (int.Parse(vmMaxProcessorsUsage) / int.Parse(vmProcessors)).ToString() + "MHz";
                             }
                             else
                             {
@@ -447,9 +447,9 @@ namespace vSphereNodeManager
                             break;
                         case "ProcessorsValue":
                             lbl.Location = new System.Drawing.Point(181, 38);
-                            // The suffix uses vmMaxProcessorsUsage as stored, with no division by
-                            // the processor count, unlike the performance panel.
-                            lbl.Text = lbl.Text + " x " + vmMaxProcessorsUsage + "GHz";
+                            // Like the performance panel, the suffix is vmMaxProcessorsUsage divided by
+                            // the processor count.
+                            lbl.Text = lbl.Text + " x " + (lbl.Text != "" ? int.Parse(vmMaxProcessorsUsage) / int.Parse(lbl.Text) : 0) + "MHz";
                             break;
                     }
                     lbl.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;

@@ -87,7 +87,7 @@ namespace vSphereNodeManager.Tests
             Assert.Equal("db01", tab.Text);
             var texts = Texts(tab);
             foreach (var expected in new[] {"db01", "poweredOff", "Debian GNU/Linux 5 (64-bit)", "[datastore1] db01/db01.vmx",
-                                            "vmx-07", "Database", "Performance", "4 X 2266GHz", "4096 MB", "4 x 9064GHz", "Devices", "Commands",
+                                            "vmx-07", "Database", "Performance", "4 X 2266MHz", "4096 MB", "4 x 2266MHz", "Devices", "Commands",
                                             "Delete", "Hard disk 1", "41,943,040 KB", "Network adapter 1", "Backup Network"})
                 Assert.Contains(expected, texts);
         }
