@@ -68,6 +68,8 @@ namespace vSphereNodeManager
             if (prop == null)
                 prop = "childEntity";
             object[] objs = getProperties(new string[] { prop });
+            if (objs == null || objs[0] == null)
+                return null;
             Vim25Api.ManagedObjectReference morchild;
             if (objs[0].GetType().ToString() == "Vim25Api.ManagedObjectReference")
             {
