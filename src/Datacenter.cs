@@ -306,7 +306,7 @@ namespace vSphereNodeManager
             }
             catch (Exception e)
             {
-                Utility.SystemLog.printLog("SORRY : Can't create new Virtual Machine " + config["name"]);
+                Utility.SystemLog.printLog("SORRY : Can't create new Virtual Machine " + (config.ContainsKey("name") ? config["name"] : ""));
                 Utility.SystemLog.printLog(e.Message);
                 Utility.SystemLog.printLog(e.StackTrace);
                 return false;
